@@ -2,9 +2,9 @@ using System.Reflection;
 
 namespace EvmeRen.CommonUtil
 {
-    internal class ObjectUtil
+    public class ObjectUtil
     {
-        internal static void Update<T>(T source, T target)
+        public static void Update<T>(T source, T target)
             where T : new()
         {
             var type = typeof(T);

@@ -1,3 +1,5 @@
+using System;
+
 namespace FenreNex.API
 {
     /// <summary>
@@ -14,4 +16,23 @@ namespace FenreNex.API
     }
 
     public delegate void ApiResultEventHandler(object sender, ApiResultEventArgs e);
+
+    /// <summary>
+    /// Reply of an API call: the raw JSON and the parsed Result, or ErrorInfo when the call failed.
+    /// </summary>
+    public class ApiResultEventArgs : EventArgs
+    {
+        public string Json { get; set; }
+        public object Result { get; set; }
+        public ApiErrorInfo ErrorInfo { get; set; }
+    }
+
+    /// <summary>
+    /// Reply of a plain GET: the body text, or the error message.
+    /// </summary>
+    public class AsyncHttpResponseEventArgs : EventArgs
+    {
+        public string Result { get; set; }
+        public string ErrorMessage { get; set; }
+    }
 }

@@ -1,7 +1,5 @@
 using FenreNex.API;
 using System.Windows.Controls;
-using FenreNex.Models;
-using FenreNex.Class;
 using System.Windows;
 
 namespace FenreNex.Exam

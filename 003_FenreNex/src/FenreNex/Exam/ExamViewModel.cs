@@ -324,7 +324,7 @@ namespace FenreNex.Exam
 
             string fileName = testInfo.paperNumber + ".xml";
             // A configured local template folder replaces the download. If the file is missing
-            // there, the chain stops without clearing the busy state.
+            // there, the user is told and the busy state is cleared.
             if (!string.IsNullOrEmpty(App.Config.localPaperTemplatesDir))
             {
                 // 使用本地的试卷模板文件
@@ -338,6 +338,7 @@ namespace FenreNex.Exam
                 else
                 {
                     Console.WriteLine("[DEBUG] 未找到本地试卷模板文件");
+                    syncCallMsgDialog(string.Format("未找到本地试卷模板文件:{0}", localFilePath));
                 }
             }
             else
@@ -448,7 +449,7 @@ namespace FenreNex.Exam
                new Action(
                    () =>
                    {
-                       IsAsynRequest = false;
+                       userControlEnable(true);
                        MouseWaitAction?.Invoke(false);
                    }
               )

@@ -32,6 +32,15 @@ namespace FenreNex.User
                     this.Cursor = t ? Cursors.Wait : Cursors.Arrow;
                 });
             });
+            // PasswordBox.Password cannot be bound, so it follows the view model's password here
+            // and Password_PasswordChanged copies typing back.
+            ViewModel.PropertyChanged += (o, e) =>
+            {
+                if (e.PropertyName == "password" && pwdtb.Password != (ViewModel.password ?? string.Empty))
+                    pwdtb.Password = ViewModel.password ?? string.Empty;
+            };
+            pwdtb.Password = ViewModel.password ?? string.Empty;
+            comboBox.SelectionChanged += (o, e) => ViewModel.selectionChangedCommand.Execute(null);
             this.Loaded += LoginUserControl_Loaded;
         }
 
@@ -75,6 +84,8 @@ namespace FenreNex.User
         private void Password_PasswordChanged(object sender, RoutedEventArgs e)
         {
             PasswordBox psbox = (PasswordBox)sender;
+            if (ViewModel.password != psbox.Password)
+                ViewModel.password = psbox.Password;
             SetPasswordBoxSelection(psbox, psbox.Password.Length + 1, psbox.Password.Length + 1);
         }
 
