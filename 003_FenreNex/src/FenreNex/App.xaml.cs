@@ -5,8 +5,6 @@ using System.Windows;
 using EvmeRen.Util;
 using FenreNex.Main;
 
-[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
-
 namespace FenreNex
 {
     /// <summary>

@@ -113,8 +113,8 @@ namespace FenreNex.Resource.Controls
          static FToggleButton()
         {
             // Without this override, the control would take ToggleButton's style and ignore every
-            // property above. A style keyed to typeof(FToggleButton) must exist in the theme
-            // resources.
+            // property above. A style keyed to typeof(FToggleButton) must exist in the resources;
+            // App.xaml merges Themes/Generic.xaml, which holds it.
             FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(FToggleButton), new FrameworkPropertyMetadata(typeof(FToggleButton)));
         }
     }
