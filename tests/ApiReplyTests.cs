@@ -1,5 +1,9 @@
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.Serialization;
+using System.Text;
+using System.Threading;
 using EvmeRen.Util;
 using FenreNex.API;
 using Xunit;
@@ -64,6 +68,51 @@ namespace Tests
             Assert.Equal(5, new ItemInfo { type = 3, rightAnswer = "CA" }.rightAnswerFlags);
             Assert.Equal(31, new ItemInfo { type = 3, rightAnswer = "ABCDEA" }.rightAnswerFlags);
             Assert.Equal(0, new ItemInfo { type = 1 }.rightAnswerFlags);
+        }
+    
+        [Fact]
+        public void GetHandsOnTheBodyOrTheError()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string prefix = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var server = new HttpListener();
+            server.Prefixes.Add(prefix);
+            server.Start();
+            new Thread(() =>
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    var ctx = server.GetContext();
+                    if (ctx.Request.Url.AbsolutePath == "/uploads/paper-template/P1.xml")
+                    {
+                        byte[] body = Encoding.UTF8.GetBytes("<模板/>");
+                        ctx.Response.OutputStream.Write(body, 0, body.Length);
+                    }
+                    else
+                        ctx.Response.StatusCode = 404;
+                    ctx.Response.Close();
+                }
+            }).Start();
+
+            try
+            {
+                AsyncHttpResponseEventArgs found = null, missing = null;
+                var done = new CountdownEvent(2);
+                ApiProxy.Get(prefix + "uploads/paper-template/P1.xml", (AsyncHttpResponseEventArgs e) => { found = e; done.Signal(); });
+                ApiProxy.Get(prefix + "uploads/paper-template/none.xml", (AsyncHttpResponseEventArgs e) => { missing = e; done.Signal(); });
+                Assert.True(done.Wait(10000));
+
+                Assert.Equal("<模板/>", found.Result);
+                Assert.Null(found.ErrorMessage);
+                Assert.Null(missing.Result);
+                Assert.Contains("404", missing.ErrorMessage);
+            }
+            finally
+            {
+                server.Close();
+            }
         }
     }
 }

@@ -15,17 +15,15 @@ namespace EvmeRen.Util
         /// </summary>
         public static string MakeUrlEncodedBody(Dictionary<string, string> arguments)
         {
-            return string.Join("&", arguments.Select(a => Uri.EscapeDataString(a.Key) + "=" + Uri.EscapeDataString(a.Value ?? "")));
+            return string.Join("&", arguments.Select(a => Uri.EscapeDataString(a.Key) + "=" + Uri.EscapeDataString(a.Value)));
         }
 
         /// <summary>
-        /// 이미 쿼리가 있는 url 뒤에 인자를 더 붙인다
+        /// 이미 쿼리가 있는 url (?sign=...) 뒤에 인자를 &amp; 로 더 붙인다
         /// </summary>
         public static string AppendMoreQuery(string url, Dictionary<string, string> arguments)
         {
-            if (arguments == null || arguments.Count == 0)
-                return url;
-            return url + (url.Contains("?") ? "&" : "?") + MakeUrlEncodedBody(arguments);
+            return url + "&" + MakeUrlEncodedBody(arguments);
         }
 
         public static string MakeBoundary()
