@@ -23,6 +23,8 @@ namespace FenreNex.Scan
         /// </summary>
         private int angle;
 
+        private static readonly RotateFlipType[] rotations = { RotateFlipType.RotateNoneFlipNone, RotateFlipType.Rotate90FlipNone, RotateFlipType.Rotate180FlipNone, RotateFlipType.Rotate270FlipNone };
+
         protected PreviewBaseViewModel(Action<Bitmap> updateImage)
         {
             this.updateImage = updateImage;
@@ -68,7 +70,7 @@ namespace FenreNex.Scan
             }
             using (Bitmap bitmap = new Bitmap(path))
             {
-                bitmap.RotateFlip(angle == 90 ? RotateFlipType.Rotate90FlipNone : angle == 180 ? RotateFlipType.Rotate180FlipNone : angle == 270 ? RotateFlipType.Rotate270FlipNone : RotateFlipType.RotateNoneFlipNone);
+                bitmap.RotateFlip(rotations[angle / 90]);
                 updateImage(bitmap);
             }
         }
