@@ -190,7 +190,7 @@ namespace FenreNex.Exam
 
             list.filter();
             TestInfo[] testInfos = list.testList;
-            TestInfo[] liankaoInfos = list.liankaoList;
+            TestInfo[] liankaoInfos = list.liankaoList ?? new TestInfo[0];
             if (ArrayUtil.IsNullOrEmpty(testInfos) && ArrayUtil.IsNullOrEmpty(liankaoInfos))
             {
                 syncCallMsgDialog("还没有考试，请先创建考试。");
