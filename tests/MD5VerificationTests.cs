@@ -112,6 +112,7 @@ namespace Tests
         {
             string dll = Write("a.dll", "a");
             Write("sub/deep/b.exe", "b");
+            Write(".hidden/h.dll", "h"); // Mono reports a dot-named folder as Directory | Hidden
             Write("app.config", "c");
             Write("notes.txt", "t");
             Write("settings.json", "j");
@@ -128,7 +129,7 @@ namespace Tests
             var names = new System.Collections.Generic.List<string>();
             foreach (var item in items) names.Add((string)item["name"]);
             names.Sort(StringComparer.Ordinal);
-            Assert.Equal(new[] { "a.dll", "app.config", "sub/deep/b.exe", "sub/logs/c.dll" }, names);
+            Assert.Equal(new[] { ".hidden/h.dll", "a.dll", "app.config", "sub/deep/b.exe", "sub/logs/c.dll" }, names);
             foreach (var item in items)
                 if ((string)item["name"] == "a.dll")
                     Assert.Equal(Md5(dll), (string)item["md5"]);
@@ -185,14 +186,20 @@ namespace Tests
             AssertReport(output);
         }
 
-        [Fact]
-        public void VerifyDownloadsManifestFromConfiguredServer()
+        static int FreePort()
         {
-            string manifest = Manifest();
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void VerifyDownloadsManifestFromConfiguredServer()
+        {
+            string manifest = Manifest();
+            int port = FreePort();
             var server = new HttpListener();
             server.Prefixes.Add("http://127.0.0.1:" + port + "/");
             server.Start();
@@ -221,6 +228,16 @@ namespace Tests
             Assert.Equal("/csclient/components.json", asked);
             Assert.Contains("本地未发现组件文件", output);
             AssertReport(output);
+        }
+
+        [Fact]
+        public void VerifyWithNoManifestAndNoServerSaysSo()
+        {
+            Write("AppConfig.json", "{\"debug\": true, \"homeUrl\": \"http://127.0.0.1:" + FreePort() + "\"}");
+
+            string output = Run(Ask, "Y", AskExit, "x");
+
+            Assert.Contains("获取组件信息失败", output);
         }
 
         [Fact]

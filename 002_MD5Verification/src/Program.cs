@@ -5,6 +5,7 @@ using System.Text;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
 using System.Collections.Generic;
+using System.Globalization;
 
 
 
@@ -100,19 +101,19 @@ namespace MD5Verification
             {
                 FileInfo file = new FileInfo(result);
 
-                // Equality, not a flag test: a directory carrying any other attribute as well
-                // (hidden, read-only, archive) fails it and is treated as a file.
-                if (file.Attributes == FileAttributes.Directory)
+                // A flag test, so a directory carrying other attributes as well (hidden, read-only,
+                // archive) is still scanned.
+                if ((file.Attributes & FileAttributes.Directory) == FileAttributes.Directory)
                 {
                     if (allowDirName(result))
                         getCmpInfo(result,components);
                 }
                 else
                 {
-                    // Clears every attribute of read-only files, not just the read-only flag, and
-                    // does so before the extension filter, so files never hashed are changed too.
+                    // Clears only the read-only flag, and does so before the extension filter, so
+                    // files never hashed are changed too.
                     if (file.Attributes.ToString().IndexOf("ReadOnly") != -1)
-                        file.Attributes = FileAttributes.Normal;
+                        file.Attributes &= ~FileAttributes.ReadOnly;
                     if (allowExtensionName(Path.GetExtension(result)))
                     {
                         ComponentInfo cp = new ComponentInfo();
@@ -121,7 +122,7 @@ namespace MD5Verification
                         #endregion 
                         // Encodes the UTC write time as a number, e.g. 2023-05-07 14:03:09 becomes
                         // 20230507.140309; the date sits left of the point, the time right of it.
-                        cp.version = double.Parse(file.LastWriteTimeUtc.ToString("yyyyMMdd.HHmmss"));
+                        cp.version = double.Parse(file.LastWriteTimeUtc.ToString("yyyyMMdd.HHmmss", CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                         cp.name = Path.GetFileName(result); //文件名
                         // The ignore test runs on the bare file name, before the directory prefix
                         // is added.
@@ -268,7 +269,15 @@ namespace MD5Verification
         {
             Console.WriteLine("获取组件信息中,请稍后...");
             WebClient downData = new WebClient();
-            byte[] pageData = downData.DownloadData(cmpUrl);
+            byte[] pageData = null;
+            try
+            {
+                pageData = downData.DownloadData(cmpUrl);
+            }
+            catch (WebException)
+            {
+                // pageData stays null, and the failure is reported below
+            }
             if (pageData == null)
             {
                 Console.WriteLine("获取组件信息失败");
@@ -276,8 +285,8 @@ namespace MD5Verification
             else
             {
                 Console.WriteLine("已获取组件信息");
-                // Decodes with the system ANSI code page, unlike JsonUtil which reads UTF-8.
-                string json= Encoding.Default.GetString(pageData);
+                // Decodes as UTF-8, the encoding the build step writes.
+                string json= Encoding.UTF8.GetString(pageData);
                 parseJsonInfo(json);
             }
         }
