@@ -43,8 +43,8 @@ namespace Tests
             string secret = CryptoUtil.EncryptDES("密码 pwd", "12345678key");
             Assert.NotEqual("密码 pwd", secret);
             Assert.Equal("密码 pwd", CryptoUtil.DecryptDES(secret, "12345678other"));
-            // A key shorter than eight characters fails, and the input comes back unchanged.
-            Assert.Equal("pwd", CryptoUtil.EncryptDES("pwd", "short"));
+            // A key shorter than eight characters fails, and no plain text comes back as if encrypted.
+            Assert.ThrowsAny<System.Exception>(() => CryptoUtil.EncryptDES("pwd", "short"));
             Assert.Equal("not base64!", CryptoUtil.DecryptDES("not base64!", "12345678"));
         }
 
@@ -95,6 +95,29 @@ namespace Tests
             release.Set();
             Assert.True(SpinWait.SpinUntil(() => queue.IsEmpty, 10000));
             Assert.Equal(new[] { "first" }, ran.ToArray());
+        }
+
+        [Fact]
+        public void TaskQueueGoesOnAfterCancelOrThrowOfTheRunningTask()
+        {
+            var release = new ManualResetEventSlim();
+            var started = new ManualResetEventSlim();
+            var ran = new ConcurrentQueue<string>();
+            var queue = new TaskQueue(null);
+            var first = new TaskData { taskHandler = t => { started.Set(); release.Wait(10000); ran.Enqueue("first"); throw new System.InvalidOperationException(); } };
+            queue.AddTask(first);
+            Assert.True(started.Wait(10000));
+
+            // The running task stays queued with its worker, so a task added now waits for it.
+            queue.CancelOneTask(t => t == first);
+            queue.AddTask(new TaskData { taskHandler = t => ran.Enqueue("second") });
+            Assert.Equal(2, queue.Count);
+
+            // The task that throws is given up, and the worker goes on.
+            release.Set();
+            Assert.True(SpinWait.SpinUntil(() => queue.IsEmpty, 10000));
+            Assert.Equal(new[] { "first", "second" }, ran.ToArray());
+            Assert.Equal(TaskState.Canceled, first.state);
         }
     }
 }

@@ -11,7 +11,8 @@ namespace EvmeRen.CommonUtil
             PropertyInfo[] infos = type.GetProperties();
             foreach (var info in infos)
             {
-                type.GetProperty(info.Name).SetValue(target, info.GetValue(source, null), null);
+                if (info.CanWrite)
+                    type.GetProperty(info.Name).SetValue(target, info.GetValue(source, null), null);
             }
         }
     }

@@ -34,18 +34,22 @@ namespace EvmeRen.GdiPlus
         public static void SaveJpeg(Image image, string filename, int quality)
         {
             ImageCodecInfo encoder = GetImageEncoder(ImageFormat.Jpeg);
-            EncoderParameters codecParams = new EncoderParameters(1);
-            codecParams.Param[0] = new EncoderParameter(Encoder.Quality, (long)quality); // image quality
-            image.Save(filename, encoder, codecParams);
+            using (EncoderParameters codecParams = new EncoderParameters(1))
+            {
+                codecParams.Param[0] = new EncoderParameter(Encoder.Quality, (long)quality); // image quality
+                image.Save(filename, encoder, codecParams);
+            }
         }
 
         public static void SaveJpeg(Image image, string filename, int quality, int colorDepth)
         {
             ImageCodecInfo encoder = GetImageEncoder(ImageFormat.Jpeg);
-            EncoderParameters codecParams = new EncoderParameters(2);
-            codecParams.Param[0] = new EncoderParameter(Encoder.Quality, (long)quality); // image quality
-            codecParams.Param[1] = new EncoderParameter(Encoder.ColorDepth, (long)colorDepth);
-            image.Save(filename, encoder, codecParams);
+            using (EncoderParameters codecParams = new EncoderParameters(2))
+            {
+                codecParams.Param[0] = new EncoderParameter(Encoder.Quality, (long)quality); // image quality
+                codecParams.Param[1] = new EncoderParameter(Encoder.ColorDepth, (long)colorDepth);
+                image.Save(filename, encoder, codecParams);
+            }
         }
     }
 }

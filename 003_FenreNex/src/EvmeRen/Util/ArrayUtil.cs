@@ -9,6 +9,8 @@ namespace EvmeRen.Util
         {
             int length = objects.Length;
             T[] results = new T[length];
+            if (length == 0)
+                return results;
             PropertyInfo pi = objects[0].GetType().GetProperty(propertyName);
             for (int index = 0; index < length; index++)
             {

@@ -25,7 +25,7 @@ namespace EvmeRen.Util
             }
             catch
             {
-                return encryptString;
+                throw;
             }
         }
 

@@ -204,7 +204,7 @@ namespace EvmeRen.Util
                 {
                     if (selector(taskData))
                     {
-                        if (taskData.state == TaskState.Pending) taskData.cancelling = true;
+                        if (taskData.state == TaskState.Pending || taskData.state == TaskState.Processing) taskData.cancelling = true;
                         else removeTask(taskData);
                         break;
                     }
@@ -276,8 +276,15 @@ namespace EvmeRen.Util
                 stopwatch.Restart();
                 if (!cur.cancelling)
                 {
-                    if (cur.taskHandler != null) cur.taskHandler(cur);
-                    else defaultTaskHandler?.Invoke(cur);
+                    try
+                    {
+                        if (cur.taskHandler != null) cur.taskHandler(cur);
+                        else defaultTaskHandler?.Invoke(cur);
+                    }
+                    catch (Exception)
+                    {
+                        ChangeTaskState(cur, TaskState.Canceled);
+                    }
                 }
                 stopwatch.Stop();
                 cur.ms = stopwatch.ElapsedMilliseconds;

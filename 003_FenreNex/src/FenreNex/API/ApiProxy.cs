@@ -206,10 +206,8 @@ namespace FenreNex.API
                 request.ContentLength = formData.Length;
 
                 // 发送请求...
-                var requestStream = request.GetRequestStream();
-                requestStream.Write(formData, 0, formData.Length);
-                requestStream.Close();
-                requestStream.Dispose();
+                using (var requestStream = request.GetRequestStream())
+                    requestStream.Write(formData, 0, formData.Length);
             }
             return request;
         }
@@ -281,18 +279,16 @@ namespace FenreNex.API
 
             request.ContentLength = totleLength;
 
-            var requestStream = request.GetRequestStream();
-
-            for(int i = 0; i < files.Length; ++i)
+            using (var requestStream = request.GetRequestStream())
             {
-                var file_data = files_data[i];
-                requestStream.Write(file_data, 0, file_data.Length);
+                for(int i = 0; i < files.Length; ++i)
+                {
+                    var file_data = files_data[i];
+                    requestStream.Write(file_data, 0, file_data.Length);
+                }
+
+                requestStream.Write(lastBoundaryLineBytes, 0, lastBoundaryLineBytes.Length);
             }
-
-            requestStream.Write(lastBoundaryLineBytes, 0, lastBoundaryLineBytes.Length);
-
-            requestStream.Close();
-            requestStream.Dispose();
 
             return request;
         }

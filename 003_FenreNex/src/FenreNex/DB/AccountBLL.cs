@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using FenreNex.User;
 
 namespace FenreNex.DB
@@ -29,7 +32,7 @@ namespace FenreNex.DB
             while( reader.Read() )
             {
                 UserAccount account = new UserAccount();
-                account.password = reader["password"].ToString();
+                account.password = unprotect(reader["password"].ToString());
                 account.userID = reader["userID"].ToString();
                 account.userName = reader["userName"].ToString();
 
@@ -44,7 +47,7 @@ namespace FenreNex.DB
             string sql = string.Format("INSERT INTO {0} (userName, userID, password) values (@userName, @userID, @password)",
                 AccountTable);
             SQLiteDAL.ExecuteNonQuery(CONNECTION_STRING, sql,
-                account.userName, account.userID, account.password);
+                account.userName, account.userID, protect(account.password));
         }
 
         public static void SetUserAccounts(IEnumerable<UserAccount> accounts)
@@ -55,13 +58,35 @@ namespace FenreNex.DB
                 AccountTable);
                 foreach ( var account in accounts)
                     SQLiteDAL.ExecuteNonQuery(CONNECTION_STRING, sql,
-                        account.userName, account.userID, account.password);
+                        account.userName, account.userID, protect(account.password));
             }
         }
 
         public static void ClearUserAccount()
         {
             clearTableData(AccountTable);
+        }
+
+        /// <summary>
+        /// 密码只以当前Windows用户的DPAPI密文保存
+        /// </summary>
+        private static string protect(string password)
+        {
+            if (string.IsNullOrEmpty(password))
+                return password;
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+
+        private static string unprotect(string stored)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                return stored; // 历史版本保存的明文密码
+            }
         }
     }
 }

@@ -79,34 +79,34 @@ namespace FenreNex.DB
             // Every row is read and filtered by mainTestId in code, so the cost grows with the
             // whole table, not with this test.
             String query = String.Format("SELECT * FROM {0}", UploadTable);
-            SQLiteCommand cmd = SQLiteDAL.CreateCommand(SQLiteBLL.CONNECTION_STRING, query);
-            IDataReader reader = SQLiteDAL.ExecuteReader(cmd, query, null);
-
-            while (reader.Read())
+            using (SQLiteCommand cmd = SQLiteDAL.CreateCommand(SQLiteBLL.CONNECTION_STRING, query))
+            using (IDataReader reader = SQLiteDAL.ExecuteReader(cmd, query, null))
             {
-                if (reader["mainTestId"].ToString() == mainTestId)
+                while (reader.Read())
                 {
-                    StudentInfo studentInfo = new StudentInfo();
-                    // Convert.ToInt32 throws on a NULL column value, so every row must have
-                    // is_scan, schoolId, studentId and sliceCount set.
-                    studentInfo.is_scan = Convert.ToInt32(reader["is_scan"]);
-                    studentInfo.schoolId = Convert.ToInt32(reader["schoolId"]);
-                    studentInfo.studentId = Convert.ToInt32(reader["studentId"]);
-                    studentInfo.studentName = reader["studentName"].ToString();
-                    studentInfo.studentNumber = reader["studentNumber"].ToString();
-                    studentInfo.uniqueNumber = reader["uniqueNumber"].ToString();
+                    if (reader["mainTestId"].ToString() == mainTestId)
+                    {
+                        StudentInfo studentInfo = new StudentInfo();
+                        // Convert.ToInt32 throws on a NULL column value, so every row must have
+                        // is_scan, schoolId, studentId and sliceCount set.
+                        studentInfo.is_scan = Convert.ToInt32(reader["is_scan"]);
+                        studentInfo.schoolId = Convert.ToInt32(reader["schoolId"]);
+                        studentInfo.studentId = Convert.ToInt32(reader["studentId"]);
+                        studentInfo.studentName = reader["studentName"].ToString();
+                        studentInfo.studentNumber = reader["studentNumber"].ToString();
+                        studentInfo.uniqueNumber = reader["uniqueNumber"].ToString();
 
-                    UpLoadStudentModel item = new UpLoadStudentModel();
-                    item.studentInfo = studentInfo;
-                    item.teacherId = reader["teacherId"].ToString();
-                    item.testId = reader["testId"].ToString();
-                    item.zipDir = reader["zipDir"].ToString();
-                    item.sliceCount = Convert.ToInt32(reader["sliceCount"]);
+                        UpLoadStudentModel item = new UpLoadStudentModel();
+                        item.studentInfo = studentInfo;
+                        item.teacherId = reader["teacherId"].ToString();
+                        item.testId = reader["testId"].ToString();
+                        item.zipDir = reader["zipDir"].ToString();
+                        item.sliceCount = Convert.ToInt32(reader["sliceCount"]);
 
-                    list.Add(item);
+                        list.Add(item);
+                    }
                 }
             }
-            reader.Dispose();
 
             // A school id of 0 means all schools, as in a joint exam, so no school filter is
             // applied.

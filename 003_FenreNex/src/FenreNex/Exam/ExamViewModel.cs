@@ -309,6 +309,8 @@ namespace FenreNex.Exam
                 userControlEnable(false);
                 downloadPaperTemplate(TestSelected.TestInfo);
             }
+            else
+                endWaitServerResponse();
         }
         private void getUnionTestInfo()
         {
@@ -317,6 +319,8 @@ namespace FenreNex.Exam
                 userControlEnable(false);
                 downloadPaperTemplate(UnionTestSelected.TestInfo);
             }
+            else
+                endWaitServerResponse();
         }
         private void downloadPaperTemplate(TestInfo testInfo)
         {

@@ -123,6 +123,8 @@ namespace FenreNex.Scan {
 
 		public void Reset() {
 			m_current_scan_image_index = 0;
+			m_first_TaskData = null;
+			m_first_TaskData_list.Clear();
 			foreach(var mtt in m_threads) {
 				mtt.ResetParameters();
 			}
@@ -156,8 +158,8 @@ namespace FenreNex.Scan {
 			}
 		}
 		public void AddTask(ScanViewModel.ImageProcessTaskData taskData) {
-			// The page counter rises before the duplicate check, so a rejected duplicate still
-			// shifts sheet grouping and numbering for every later page.
+			// The page counter rises before the duplicate check; a rejected duplicate takes its
+			// step back, so sheet grouping and numbering stay as they were.
 			m_current_scan_image_index++;
 
 			bool isQuickMode = m_scanVM.IsQuickMode;
@@ -183,6 +185,7 @@ namespace FenreNex.Scan {
 					} else {
 						Console.WriteLine("重复添加taskData. {0}", taskData.GetType().ToString());
 					}
+					m_current_scan_image_index--;
 					return;
 				}
 			}
@@ -222,6 +225,7 @@ namespace FenreNex.Scan {
 		}
 
 		private bool isRunning = false;
+		private System.Timers.Timer finishTimer;
 
 		private void taskAction() {
 			isRunning = true;
@@ -261,12 +265,14 @@ namespace FenreNex.Scan {
 
 		/// <summary>
 		/// With a finish handler attached, a one-second timer later checks whether all work is
-		/// done.
+		/// done; a newer completion stops the timer of the one before.
 		/// </summary>
 		private void completeTask(TaskData taskData) {
 			if (TaskFinishEvent != null) {
 				isRunning = false;
-				System.Timers.Timer timer = new System.Timers.Timer();
+				// Only the latest completion's timer may raise the all-done event.
+				finishTimer?.Stop();
+				System.Timers.Timer timer = finishTimer = new System.Timers.Timer();
 				timer.Interval = 1000;
 				timer.Elapsed += Timer_Elapsed;
 				timer.Start();

@@ -101,8 +101,8 @@ namespace FenreNex.Scan
             sfr.ScaleY = 1;
             tt.X = 0;              //还原移动
             tt.Y = 0;
-            sfr.CenterX = Layout.ActualHeight / 2;          //还原放大时的位置变换
-            sfr.CenterY = Layout.ActualWidth / 2;
+            sfr.CenterX = Layout.ActualWidth / 2;          //还原放大时的位置变换
+            sfr.CenterY = Layout.ActualHeight / 2;
             //还原 旋转
             vm.ResetRotate();
         }

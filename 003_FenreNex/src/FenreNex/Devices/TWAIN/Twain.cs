@@ -189,7 +189,7 @@ namespace FenreNex.Devices.TWAIN
             catch (Exception)
             {
                 Console.WriteLine("dynamicDotNetTwain.EnableSource failed");
-                return true;
+                return false;
             }
             return true;
         }
