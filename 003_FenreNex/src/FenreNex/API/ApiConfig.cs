@@ -1,4 +1,4 @@
-namespace FenreNex.Api
+namespace FenreNex.API
 {
     /// <summary>
     /// Holds the service addresses built from App.Config. The derived URLs change only when

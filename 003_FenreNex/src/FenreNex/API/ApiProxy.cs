@@ -8,7 +8,6 @@ using EvmeRen.Util;
 
 
 using System.Security.Cryptography;
-using FenreNex.Api;
 using System.Reactive.Linq;
 using System.IO;
 using System.Reactive;

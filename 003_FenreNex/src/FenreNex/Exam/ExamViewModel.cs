@@ -10,7 +10,6 @@ using EvmeRen.Util;
 using FenreNex.API;
 using FenreNex.Data;
 using FenreNex.Resource.Controls;
-using FenreNex.Api;
 
 namespace FenreNex.Exam
 {

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using EvmeRen.MVVM;
 using FenreNex.Resource.Controls;
-using FenreNex.Api;
 using FenreNex.API;
 using System.Windows;
 using FenreNex.Main;

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Windows;
 using EvmeRen.Util;
 using FenreNex.API;
-using FenreNex.Api;
 
 namespace FenreNex.Version
 {
