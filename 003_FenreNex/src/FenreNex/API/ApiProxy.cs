@@ -22,7 +22,7 @@ namespace FenreNex.API
         /// call SyncPost.
         /// </summary>
         public ApiProxySession(string teacherID, Action<ApiResultEventArgs> callback) :
-            base("/api/session.html", 1, callback)
+            base(ApiConfig.API_SESSION, 1, callback)
         {
             arguments.Add("teacherID", teacherID);
 
@@ -44,7 +44,7 @@ namespace FenreNex.API
     public class ApiProxyTestLiankaoSchools : ApiProxy
     {
         public ApiProxyTestLiankaoSchools(string teacherID, string testID, Action<ApiResultEventArgs> callback) :
-            base("/test/liankao-schools.html", 2, callback)
+            base(ApiConfig.API_TEST_LIANKAO_SCHOOLS, 2, callback)
         {
             arguments.Add("teacherID", teacherID);
             arguments.Add("testID", testID);
@@ -58,7 +58,7 @@ namespace FenreNex.API
     public class ApiProxyTestLiankaoStudents : ApiProxy
     {
         public ApiProxyTestLiankaoStudents(string teacherID, string testID, string schoolID, Action<ApiResultEventArgs> callback) :
-            base("/test/liankao-students.html", 3, callback)
+            base(ApiConfig.API_TEST_LIANKAO_STUDENTS, 3, callback)
         {
             arguments.Add("teacherID", teacherID);
             arguments.Add("testID", testID);
@@ -72,7 +72,7 @@ namespace FenreNex.API
     public class ApiProxyTestStudents : ApiProxy
     {
         public ApiProxyTestStudents(string teacherID, string testID, Action<ApiResultEventArgs> callback) :
-            base("/test/students.html", 2, callback)
+            base(ApiConfig.API_TEST_STUDENTS, 2, callback)
         {
             arguments.Add("teacherID", teacherID);
             arguments.Add("testID", testID);
@@ -84,7 +84,7 @@ namespace FenreNex.API
     public class ApiProxyTestGet : ApiProxy
     {
         public ApiProxyTestGet(string teacherID, string testID, Action<ApiResultEventArgs> callback) :
-            base("/test/get.html", 2, callback)
+            base(ApiConfig.API_TEST_GET, 2, callback)
         {
             arguments.Add("teacherID", teacherID);
             arguments.Add("testID", testID);
@@ -96,7 +96,7 @@ namespace FenreNex.API
     public class ApiProxyTestItemInfos : ApiProxy
     {
         public ApiProxyTestItemInfos(string paperId, Action<ApiResultEventArgs> callback) :
-            base("/test/item-infos.html", 1, callback)
+            base(ApiConfig.API_TEST_ITEM_INFOS, 1, callback)
         {
             arguments.Add("paperId", paperId);
 
@@ -165,8 +165,7 @@ namespace FenreNex.API
             // appended text has non-ASCII characters.
             var hashs = provider.ComputeHash(System.Text.Encoding.Default.GetBytes(s));
             var sHash = BitConverter.ToString(hashs).Replace("-", "").ToLower();
-            var signString = timeStamp + "-" + sHash;
-            return signString;
+            return timeStamp + "-" + sHash;
         }
 
         private static string MakeURL(string api)
@@ -421,7 +420,7 @@ namespace FenreNex.API
             // A null password leaves out the userpwd field entirely, rather than sending an empty
             // value.
             if (password != null) arguments.Add("userpwd", password);
-            ApiProxy.Execute<AccountInfoBase>("/login.html", arguments, null, callback);
+            ApiProxy.Execute<AccountInfoBase>(ApiConfig.API_LOGIN, arguments, null, callback);
         }
 
         public static ApiResultEventArgs UnionTest(string teacherID, string testID, Action<ApiResultEventArgs> callback = null)
@@ -430,14 +429,14 @@ namespace FenreNex.API
             arguments.Add("teacherID", teacherID);
             arguments.Add("testID", testID);
             // Same endpoint as ApiProxyTestGet, but the reply is parsed as TestList, not TestInfo.
-            return ApiProxy.Execute<TestList>("/test/get.html", arguments, null, callback);
+            return ApiProxy.Execute<TestList>(ApiConfig.API_TEST_GET, arguments, null, callback);
         }
 
         public static void TestMine(string teacherID, Action<ApiResultEventArgs> callback)
         {
             var arguments = new Dictionary<string, string>(1);
             arguments.Add("teacherID", teacherID);
-            ApiProxy.Execute<TestList>("/test/mine.html", arguments, null, callback);
+            ApiProxy.Execute<TestList>(ApiConfig.API_TEST_MINE, arguments, null, callback);
         }
 
 
@@ -446,7 +445,7 @@ namespace FenreNex.API
             var arguments = new Dictionary<string, string>(1);
             // examIds is passed through unchanged as testID.
             arguments.Add("testID", examIds);
-            ApiProxy.Execute<MultTestInfo>("/test/exam-info.html", arguments, null, callback);
+            ApiProxy.Execute<MultTestInfo>(ApiConfig.API_TEST_SCANNER, arguments, null, callback);
         }
 
         public static ApiResultEventArgs ExamPaperUpload2(string testID, string teacherID, string studentId, string[] filePathes, string accountNumber, Action<ApiResultEventArgs> callback = null)
@@ -458,7 +457,7 @@ namespace FenreNex.API
             if(accountNumber != null) arguments.Add("accountNumber", accountNumber);
             // A non-null filePathes selects the multipart path; an empty array sends only the
             // closing boundary.
-            return ApiProxy.Execute<UpLoadInfoBase>("/exampaper/upload.html", arguments, filePathes, callback);
+            return ApiProxy.Execute<UpLoadInfoBase>(ApiConfig.API_EXAMPAPER_UPLOAD2, arguments, filePathes, callback);
         }
 
         public static ApiResultEventArgs ExamPaperDelete2(string testID, string teacherID, string[] studentIds, Action<ApiResultEventArgs> callback = null)
@@ -469,7 +468,7 @@ namespace FenreNex.API
             // Ids are joined with ';', e.g. {"3","7"} becomes "3;7". A null array throws here,
             // before the call is made.
             arguments.Add("studentIds", String.Join(";", studentIds));
-            return ApiProxy.Execute<ApiBaseInfo>("/exampaper/delete2.html", arguments, null, callback);
+            return ApiProxy.Execute<ApiBaseInfo>(ApiConfig.API_EXAMPAPER_DELETE2, arguments, null, callback);
         }
 
     }
