@@ -13,7 +13,7 @@ namespace EvmeRen.CommonUtil
         public static void RemoveFromParent(Control control)
         {
             var parent = control.Parent;
-            if (parent != null && (parent as Panel) is Panel panel)
+            if (parent is Panel panel)
             {
                 panel.Children.Remove(control);
             }

@@ -134,7 +134,6 @@ namespace EvmeRen.Util
             for (int i = 0; i < a1.Length; i++)
             {
                 if (a1[i] != a2[i]) return false;
-                a1[i] = a2[i];
             }
             return true;
         }

@@ -10,8 +10,7 @@ namespace EvmeRen.Util
         {
             var serial = new DataContractJsonSerializer(typeof(T));
             var ms = new MemoryStream(Encoding.UTF8.GetBytes(json));
-            var obj = (T)serial.ReadObject(ms);
-            return obj;
+            return (T)serial.ReadObject(ms);
         }
 
         public static string Serialize<T>(T obj)
