@@ -116,8 +116,7 @@ namespace FenreNex.API
         /// </summary>
         public void filter()
         {
-            var s = this.examList;
-            if (!EvmeRen.Util.ArrayUtil.IsNullOrEmpty(s))
+            if (!EvmeRen.Util.ArrayUtil.IsNullOrEmpty(this.examList))
             {
                 var list = new List<TestItem>(this.examList.Length);
                 foreach (var item in this.examList)

@@ -139,7 +139,7 @@ namespace FenreNex.Data
                 // keys 3-0-1 and 3-0-2 plus one other give 3 - 2 + 1 = 2.
                 int examineeNumberCount = list.FindAll(t => t[0] == '3').Count;
                 if (examineeNumberCount > 0)
-                    sliceUploadCount = sliceUploadCount - list.FindAll(t => t[0] == '3').Count + 1;//"3-0-1"
+                    sliceUploadCount = sliceUploadCount - examineeNumberCount + 1;//"3-0-1"
 
                 return sliceUploadCount;
             }
@@ -197,15 +197,12 @@ namespace FenreNex.Data
         public StudentInfo[] studentInfos;
 
         public string template_paperNumber { get { return paperTemplateInfo.paperNumber; } }
-        /// <summary>
-        /// Copied to an object array only so it can be passed to ArrayUtil.IsNullOrEmpty.
-        /// </summary>
-        public bool hasStudent { get { object[] array = studentInfos; return !ArrayUtil.IsNullOrEmpty(array); } }
+        public bool hasStudent { get { return !ArrayUtil.IsNullOrEmpty(studentInfos); } }
 
         public const int STUDENT_ID_NONE = 0;
 
         public const int STUDENT_INDEX_NONE = -1;
-        public int currentSchoolIndex = STUDENT_INDEX_NONE;
+        public int currentSchoolIndex = SCHOOL_INDEX_NONE;
 
         public const int SCHOOL_INDEX_NONE = -1;
         public const int SCHOOL_INDEX_ALL = -2;

@@ -1,3 +1,5 @@
+using FenreNex.Data;
+
 namespace FenreNex.Scan
 {
     /// <summary>
@@ -33,7 +35,7 @@ namespace FenreNex.Scan
         /// <summary>
         /// 图像试卷号
         /// </summary>
-        public string unquireNumber;
+        public string uniqueNumber;
 
         /// <summary>
         /// 图像中的页号
@@ -58,7 +60,7 @@ namespace FenreNex.Scan
         {
             // All other fields keep their type defaults: type takes the enum's zero value, and the
             // strings stay null until they are set.
-            this.studentIndex = -1;
+            this.studentIndex = ScanData.STUDENT_INDEX_NONE;
         }
 
         /// <summary>

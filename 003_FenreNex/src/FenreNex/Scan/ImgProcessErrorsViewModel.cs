@@ -38,7 +38,7 @@ namespace FenreNex.Scan
                 TypeName = t.GetErrorTypeName(),
                 ImageFilePath = t.imageFilePath,
                 PageNumber = t.pageNumber,
-                Student = t.unquireNumber,
+                Student = t.uniqueNumber,
             }).ToList();
             PreviewCommand = new RelayCommand<object>(o => preview());
         }
