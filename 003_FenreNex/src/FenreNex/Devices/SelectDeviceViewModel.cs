@@ -10,11 +10,11 @@ namespace FenreNex.Devices
     {
         public Action CloseAction;
         bool isShowConfigWindow = false;
-        bool isScynScan = false;
-        public bool IsScynScan
+        bool isSyncScan = false;
+        public bool IsSyncScan
         {
-            get { return isScynScan; }
-            set { isScynScan = value; RaisePropertyChanged("IsScynScan"); }
+            get { return isSyncScan; }
+            set { isSyncScan = value; RaisePropertyChanged("IsSyncScan"); }
         }
         public bool IsShowConfigWindow
         {
@@ -38,7 +38,7 @@ namespace FenreNex.Devices
             // The checkboxes start from the saved config. They are written back only when a device
             // is confirmed, so closing the dialog discards the changes.
             IsShowConfigWindow = App.Config.twainShowUI;
-            IsScynScan = App.Config.syncScan;
+            IsSyncScan = App.Config.syncScan;
         }
         private void setDefaultSelectedItem()
         {
@@ -56,7 +56,7 @@ namespace FenreNex.Devices
             if (SelectedDevice != null)
             {
                 App.Config.twainShowUI = isShowConfigWindow;
-                App.Config.syncScan = isScynScan;
+                App.Config.syncScan = isSyncScan;
                 // The window sets DialogResult true here. The ok button and double click are the
                 // only ways to return true.
                 CloseAction?.Invoke();
