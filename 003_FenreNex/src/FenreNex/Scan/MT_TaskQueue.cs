@@ -168,9 +168,8 @@ namespace FenreNex.Scan {
 			// MAX_THREAD, with examinee and paper-number checks skipped and blank-page detection
 			// on.
 			if (m_current_scan_image_index == 1) {
-				ScanViewModel.ImageProcessTaskData taskdata = taskData as ScanViewModel.ImageProcessTaskData;
 				int num = ImgProcess.SetPaperTemplate(MAX_THREAD, this.scanMultData.paperTemplateInfos[0].source);
-				int imgIndex = ImgProcess.PutOriginalImage2(isQuickMode, MAX_THREAD, taskdata.imageFilePath, 0, null, 0, ImgProcess.FLAG_IGNORE_EXAMPAPERNUMBER | ImgProcess.FLAG_DETECT_BLANK_PAGE | ImgProcess.FLAG_IGNORE_EXAMINEENUMBER);
+				int imgIndex = ImgProcess.PutOriginalImage2(isQuickMode, MAX_THREAD, taskData.imageFilePath, 0, null, 0, ImgProcess.FLAG_IGNORE_EXAMPAPERNUMBER | ImgProcess.FLAG_DETECT_BLANK_PAGE | ImgProcess.FLAG_IGNORE_EXAMINEENUMBER);
 			}
 
 			// A task already present is logged and dropped, so the same object is never queued

@@ -25,13 +25,13 @@ namespace FenreNex.User
 
             // The wait cursor can be switched from server callbacks, so the change goes through
             // the dispatcher.
-            ViewModel.MouseWaitAction = (Action<bool>)((bool t) =>
+            ViewModel.MouseWaitAction = t =>
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     this.Cursor = t ? Cursors.Wait : Cursors.Arrow;
                 });
-            });
+            };
             // PasswordBox.Password cannot be bound, so it follows the view model's password here
             // and Password_PasswordChanged copies typing back.
             ViewModel.PropertyChanged += (o, e) =>
@@ -57,7 +57,7 @@ namespace FenreNex.User
         /// </summary>
         private void systemSetting()
         {
-            var window = this.FindParent<FenreNex.Resource.Controls.WindowBase>();
+            var window = this.FindParent<WindowBase>();
             btnMin.Click += (o, ex) => window.MinimizedHandle(o, ex);
             btnMax.Click += (o, ex) => window.MaximizedHandle(o, ex);
             btnClose.Click += (o, ex) => window.CloseHandle(o, ex);

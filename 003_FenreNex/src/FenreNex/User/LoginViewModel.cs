@@ -163,9 +163,8 @@ namespace FenreNex.User
             var updateVersion = new UpdateVersion(TAG, 0);
             updateVersion.UpdateCompleteEvent += (o ,e) =>
             {
-                VersionEventArgs args = e as VersionEventArgs;
-                if(!string.IsNullOrEmpty(args.message))
-                    MessageBoxX.Info(args.message);
+                if(!string.IsNullOrEmpty(e.message))
+                    MessageBoxX.Info(e.message);
                 //最终要调用endWaitServerResponse
                 endWaitServerResponse();
             };
@@ -265,10 +264,8 @@ namespace FenreNex.User
                 userID = _userID,
                 password = _isRememberPwd ? password : null,
             };
-#pragma warning disable CS0252 // 可能有意使用了引用相等比较；请改用 "object.Equals(object, object)"
             //这句话的作用：当密码为空是，变成字符串形式的空字符串
             password = password == null ? string.Empty : password;
-#pragma warning restore CS0252 // 可能有意使用了引用相等比较；请改用 "object.Equals(object, object)"
             // The UI changes made in loginResult go through the dispatcher.
             ApiProxy.Login(userID, password, loginResult);
         }
@@ -284,9 +281,6 @@ namespace FenreNex.User
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    // Relies on ErrorInfo.errorMsg being set whenever the login fails.
-                    string[] strs = e.ErrorInfo.errorMsg.Split(new char[] { ',', '，' });
-                    string reason = strs[strs.Length - 1];
                     IsUserControlEnable = true;
                     endWaitServerResponse();
                 });

@@ -1,5 +1,3 @@
-using System;
-
 namespace FenreNex.Version
 {
     using System;
