@@ -15,8 +15,7 @@ namespace MD5Verification
         {
             var serializer = new DataContractJsonSerializer(typeof(T));
             var stream = new MemoryStream(Encoding.UTF8.GetBytes(json));
-            var obj = (T)serializer.ReadObject(stream);
-            return obj;
+            return (T)serializer.ReadObject(stream);
         }
 
 

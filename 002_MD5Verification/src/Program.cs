@@ -24,7 +24,6 @@ namespace MD5Verification
             Console.Write("校验阅卷易扫描客户端组件信息(Y/N):");
             ConsoleKeyInfo keyInfo = Console.ReadKey();
             Console.WriteLine();
-            char selinfo = keyInfo.KeyChar;
             string selKey = keyInfo.KeyChar.ToString().ToUpper();
             // "B" is accepted though the prompt offers only Y/N; it builds the manifest instead of
             // checking.
@@ -112,7 +111,7 @@ namespace MD5Verification
                 {
                     // Clears only the read-only flag, and does so before the extension filter, so
                     // files never hashed are changed too.
-                    if (file.Attributes.ToString().IndexOf("ReadOnly") != -1)
+                    if ((file.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
                         file.Attributes &= ~FileAttributes.ReadOnly;
                     if (allowExtensionName(Path.GetExtension(result)))
                     {
@@ -320,7 +319,6 @@ namespace MD5Verification
         private static string getMD5Hash(string pathName)
         {
             string strResult = "";
-            string strHashData = "";
             byte[] arrbytHashValue;
             System.IO.FileStream oFileStream = null;
 
@@ -335,10 +333,9 @@ namespace MD5Verification
                 arrbytHashValue = oMD5Hasher.ComputeHash(oFileStream);//计算指定Stream 对象的哈希值
                 oFileStream.Close();
                 //由以连字符分隔的十六进制数对组成的String，它们表示 value 中的字节
-                strHashData = System.BitConverter.ToString(arrbytHashValue);
+                strResult = System.BitConverter.ToString(arrbytHashValue);
                 //替换-
-                strHashData = strHashData.Replace("-", "");
-                strResult = strHashData;
+                strResult = strResult.Replace("-", "");
             }
             catch (System.Exception ex)
             {
