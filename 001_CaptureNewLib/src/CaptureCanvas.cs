@@ -333,7 +333,7 @@ namespace CaptureNewLib {
         /// Update the layout of Mask region
         /// </summary>
         private void UpdateMaskRectanglesLayout() {
-            double canvasHeith = this.ActualHeight;
+            double canvasHeight = this.ActualHeight;
             double canvasWidth = this.ActualWidth;
 
             // Update mask layout
@@ -342,8 +342,8 @@ namespace CaptureNewLib {
                 Canvas.SetLeft(maskRectLeft, 0);
                 Canvas.SetTop(maskRectLeft, 0);
                 maskRectLeft.Width = canvasWidth;
-                maskRectLeft.Height = canvasHeith;
-                double width = maskRectRight.Width = maskRectRight.Height = maskRectTop.Width =  maskRectTop.Height = maskRectBottom.Width = maskRectBottom.Height = 0.0;
+                maskRectLeft.Height = canvasHeight;
+                maskRectRight.Width = maskRectRight.Height = maskRectTop.Width =  maskRectTop.Height = maskRectBottom.Width = maskRectBottom.Height = 0.0;
 
             } else {
                 // Example: canvas 1000x800, selection (100,50,300,200). Left is 100 wide. Right is
@@ -361,8 +361,8 @@ namespace CaptureNewLib {
                 if (maskRectRight.Width != newValue) {
                     maskRectRight.Width = (newValue < 0) ? 0 : newValue;
                 }
-                if (maskRectRight.Height != canvasHeith) {
-                    maskRectRight.Height = canvasHeith;
+                if (maskRectRight.Height != canvasHeight) {
+                    maskRectRight.Height = canvasHeight;
                 }
                 Canvas.SetLeft(maskRectTop, maskRectLeft.Width);
                 Canvas.SetLeft(maskRectBottom, maskRectLeft.Width);
@@ -375,7 +375,7 @@ namespace CaptureNewLib {
                     maskRectTop.Height = (newValue < 0) ? 0 : newValue;
                 }
                 maskRectBottom.Width = maskRectTop.Width;
-                newValue = canvasHeith - selectionRegion.Bottom;
+                newValue = canvasHeight - selectionRegion.Bottom;
                 if (maskRectBottom.Height != newValue) {
                     maskRectBottom.Height = (newValue < 0) ? 0 : newValue;
                 }

@@ -30,7 +30,7 @@ namespace CaptureNewLib {
         /// <summary>
         /// Aligning type of canvas
         /// </summary>
-        int curAignmentType;
+        int curAlignmentType;
 
         /// <summary>
         /// Scroll viewer area
@@ -52,7 +52,7 @@ namespace CaptureNewLib {
             createScrollArea(alignmentType);
             this.Loaded += new RoutedEventHandler(MaskGroupBoxEx_Loaded);
             // Loaded fires later from the dispatcher, so Sv_Loaded already sees this value.
-            curAignmentType = alignmentType;
+            curAlignmentType = alignmentType;
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace CaptureNewLib {
         private void Sv_Loaded(object sender, RoutedEventArgs e) {
             // This runs on Loaded, when the extent is known, so scrolling to an end lands on the
             // real edge.
-            switch (curAignmentType) {
+            switch (curAlignmentType) {
                 case TOPANDLEFTALIGNMENT:
                     sv.ScrollToLeftEnd();
                     sv.ScrollToTop();
